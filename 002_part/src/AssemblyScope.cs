@@ -11,29 +11,30 @@ using System.Security.Policy;
 using System.Xml.XPath;
 using System.IO;
 using Microsoft.VisualC;
+using System.CodeDom;
+using System.CodeDom.Compiler;
+using System.Text;
 
 
-internal class Module
+internal partial class Module
 {
     #region Imported dll calls
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig), System.Security.SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void VariantInit(tagVARIANT* v);
-
+    [DllImport("hostapi")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig), System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int LoadTypeLibEx(ushort* szFile, int regkind, ITypeLib** pptlib);
 
 
+    [DllImport("hostapi")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig), System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int _DllMainCRTStartup(void* @hinstDLL, uint fdwReason, void* @lpvReserved);
 
+    [DllImport("hostapi")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig), System.Security.SuppressUnmanagedCodeSecurity]
     public static extern void Sleep(uint dwMilliseconds);
 
+    [DllImport("hostapi")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig), System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int InterlockedExchange(int* Target, int Value);
-
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig), System.Security.SuppressUnmanagedCodeSecurity]
-    public static extern uint GetCurrentThreadId();
 
     #endregion
 
@@ -48,6 +49,58 @@ internal class Module
         //
         return 1;
     }
+    #endregion
+
+    #region CRT initialization
+    /// <summary>
+    /// Starts the native runtime once per process; a caller that finds another thread starting it
+    /// waits until that is done. A failed start throws, so minitialize can report it.
+    /// </summary>
+    public static unsafe void __crt_dll_initialize()
+    {
+        fixed (int* crtLock = &m_crtLock)
+        {
+            while (InterlockedExchange(crtLock, 1) != 0)
+            {
+                Sleep(1);
+            }
+            try
+            {
+                if (!m_crtStarted)
+                {
+                    if (_DllMainCRTStartup(null, 1, null) == 0)
+                    {
+                        throw new ApplicationException("The native runtime could not be started.");
+                    }
+                    m_crtStarted = true;
+                }
+            }
+            finally
+            {
+                InterlockedExchange(crtLock, 0);
+            }
+        }
+    }
+
+    public static unsafe void __crt_dll_terminate()
+    {
+        fixed (int* crtLock = &m_crtLock)
+        {
+            while (InterlockedExchange(crtLock, 1) != 0)
+            {
+                Sleep(1);
+            }
+            if (m_crtStarted)
+            {
+                _DllMainCRTStartup(null, 0, null);
+                m_crtStarted = false;
+            }
+            InterlockedExchange(crtLock, 0);
+        }
+    }
+
+    private static int m_crtLock;
+    private static bool m_crtStarted;
     #endregion
 }
 public class Vee2NetUtils : MarshalByRefObject
@@ -575,6 +628,33 @@ public class AssemblyReflector : MarshalByRefObject, ITypeLibImporterNotifySink
     {
     }
 
+	/// <summary>
+	/// Returns the assembly for a type library that the library being converted refers to. It is
+	/// converted once, into a file named after it in the current domain's base folder.
+	/// </summary>
+	public Assembly ResolveRef(object typeLib)
+	{
+		string typeLibName = Marshal.GetTypeLibName((System.Runtime.InteropServices.ComTypes.ITypeLib)typeLib);
+		Assembly assembly = (Assembly)m_loadedAssembliesByName[typeLibName];
+
+		if (assembly == null)
+		{
+			string fileName = typeLibName + ".dll";
+			System.Reflection.Emit.AssemblyBuilder assemblyBuilder = m_typeLibConverter.ConvertTypeLibToAssembly(typeLib, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName), TypeLibImporterFlags.None, this, null, null, null, null);
+
+			assemblyBuilder.Save(fileName);
+			if (m_generatedAssemblyFiles == null)
+			{
+				m_generatedAssemblyFiles = new ArrayList();
+			}
+			m_generatedAssemblyFiles.Add(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName));
+			m_loadedAssembliesByName[typeLibName] = assemblyBuilder;
+			assembly = assemblyBuilder;
+		}
+
+		return assembly;
+	}
+
 	private Hashtable			m_loadedAssemblies;
 	private Hashtable			m_loadedAssembliesByName;
 	private TypeLibConverter	m_typeLibConverter;
@@ -659,6 +739,72 @@ internal class DelegateBridgeAssemblyGenerator
 		}
 	}
 
+	/// <summary>
+	/// Writes the bridge class to the source file and compiles it into the compiled file. The
+	/// bridge has a method DelegateFunc_ plus the event name for each delegate type, which hands the
+	/// event and its arguments to the host. Returns false, keeping the exception, when that fails.
+	/// </summary>
+	public bool Generate()
+	{
+		try
+		{
+			CodeDomProvider provider = CodeDomProvider.CreateProvider("CSharp");
+			StringBuilder source = new StringBuilder();
+
+			source.AppendFormat("[assembly: System.Reflection.AssemblyVersion(\"{0}\")]\n", m_assemblyVersion);
+			source.AppendFormat("public class {0}\n{{\n", m_delegateBridgeClassName);
+			source.Append("\tprivate Managed2Vee m_managed2Vee;\n\tprivate System.IntPtr m_idNPort;\n");
+			source.AppendFormat("\tpublic {0}(object managed2Vee, System.IntPtr idNPort)\n\t{{\n", m_delegateBridgeClassName);
+			source.Append("\t\tm_managed2Vee = (Managed2Vee)managed2Vee;\n\t\tm_idNPort = idNPort;\n\t}\n");
+
+			for (int i=0; i<m_delegateTypes.Count; i++)
+			{
+				MethodInfo invoke = ((Type)m_delegateTypes[i]).GetMethod("Invoke");
+				string[] parameters = new string[invoke.GetParameters().Length];
+				string[] arguments = new string[parameters.Length];
+
+				for (int j=0; j<parameters.Length; j++)
+				{
+					ParameterInfo parameter = invoke.GetParameters()[j];
+					Type parameterType = parameter.ParameterType.IsByRef ? parameter.ParameterType.GetElementType() : parameter.ParameterType;
+
+					arguments[j] = "p" + j;
+					parameters[j] = (parameter.ParameterType.IsByRef ? "ref " : "") + provider.GetTypeOutput(new CodeTypeReference(parameterType)) + " " + arguments[j];
+				}
+
+				string call = String.Format("m_managed2Vee.CallEventHandler(m_idNPort, \"{0}\", new object[] {{ {1} }})", m_eventNames[i], String.Join(", ", arguments));
+
+				if (invoke.ReturnType == typeof(void))
+				{
+					source.AppendFormat("\tpublic void DelegateFunc_{0}({1})\n\t{{\n\t\t{2};\n\t}}\n", m_eventNames[i], String.Join(", ", parameters), call);
+				}
+				else
+				{
+					string returnType = provider.GetTypeOutput(new CodeTypeReference(invoke.ReturnType));
+
+					source.AppendFormat("\tpublic {0} DelegateFunc_{1}({2})\n\t{{\n\t\treturn ({0}){3};\n\t}}\n", returnType, m_eventNames[i], String.Join(", ", parameters), call);
+				}
+			}
+			source.Append("}\n");
+			File.WriteAllText(m_sourceFileName, source.ToString());
+
+			CompilerParameters compilerParameters = new CompilerParameters(new string[] { m_veeRunAssemblyPath, m_sourceTypeAssembly.Location, "System.dll" }, m_compiledFileName);
+			CompilerResults results = provider.CompileAssemblyFromFile(compilerParameters, m_sourceFileName);
+
+			if (results.Errors.HasErrors)
+			{
+				throw new ApplicationException(results.Errors[0].ToString());
+			}
+
+			return true;
+		}
+		catch (Exception e)
+		{
+			m_exception = e;
+			return false;
+		}
+	}
+
 	private string				m_veeRunAssemblyPath;
 	private string				m_assemblyVersion;
 	private System.Reflection.Assembly m_sourceTypeAssembly;
@@ -691,6 +837,71 @@ public class Vee2NetEvent : MarshalByRefObject
 		}
 	}
 	
+	/// <summary>
+	/// The counterpart of RemoveFromEvent: adds to each event that a user function names a
+	/// delegate of a generated bridge, which hands the event to the host's port idNPort.
+	/// </summary>
+	public int AddToEvent(Type sourceType, Object sourceObject, IntPtr idNPort, string[] userFuncNames)
+	{
+		m_sourceType = sourceType;
+		m_sourceObject = sourceObject;
+		m_idNPortIntPtr = idNPort;
+		m_userFuncNames = userFuncNames;
+
+		EventInfo[] events = new EventInfo [userFuncNames.Length];
+		ArrayList delegateTypes = new ArrayList();
+		ArrayList eventNames = new ArrayList();
+
+		for (int i=0; i<userFuncNames.Length; i++)
+		{
+			string eventName = userFuncNames[i].Substring(userFuncNames[i].IndexOf('_') + 1);
+
+			events[i] = sourceType.GetEvent(eventName);
+			if (events[i] != null)
+			{
+				delegateTypes.Add(events[i].EventHandlerType);
+				eventNames.Add(eventName);
+			}
+		}
+
+		// The bridge is compiled into the domain's base folder, where Assembly.Load finds it by the
+		// name of its class.
+		m_delegateBridgeClassName = "DelegateBridge" + Guid.NewGuid().ToString("N");
+		m_sourceFileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, m_delegateBridgeClassName + ".cs");
+		m_compiledFileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, m_delegateBridgeClassName + ".dll");
+
+		DelegateBridgeAssemblyGenerator generator = new DelegateBridgeAssemblyGenerator(m_veeRunAssemblyPath, Assembly.GetExecutingAssembly().GetName().Version.ToString(),
+			m_delegateBridgeClassName, m_sourceFileName, m_compiledFileName, sourceType.Assembly, delegateTypes, eventNames);
+
+		if (!generator.Generate())
+		{
+			throw new CreateDelegateBridgeException(m_delegateBridgeClassName, generator.GenerateException);
+		}
+
+		Delegate[] eventDelegates;
+
+		try
+		{
+			eventDelegates = InstantiateDelegateBridge(delegateTypes, eventNames);
+		}
+		catch (Exception e)
+		{
+			throw new InstantiateDelegateBridgeException(m_delegateBridgeClassName, e);
+		}
+
+		m_delegates = new Delegate [userFuncNames.Length];
+		for (int i=0, j=0; i<userFuncNames.Length; i++)
+		{
+			if (events[i] != null)
+			{
+				m_delegates[i] = eventDelegates[j++];
+				events[i].AddEventHandler(sourceObject, m_delegates[i]);
+			}
+		}
+
+		return 1;
+	}
+
 	public int RemoveFromEvent()
 	{
 		if (m_sourceType != null && m_sourceObject != null && m_userFuncNames != null)

@@ -9,309 +9,456 @@ using System.Security;
 
 internal unsafe partial class Module
 {
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int colorIndexForName(sbyte* name);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* nameForVeeColorIndex(int colorIndex);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int* getStandardColorRgbs(int* count);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void* sc_free(void* memory);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte** getStandardColorNames(int* count);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void getRgbOfColorIndex(int colorIndex, int* red, int* green, int* blue);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static extern bool getFontItalicFromFontIndex(int fontIndex);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static extern bool getFontBoldFromFontIndex(int fontIndex);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern short getFontSizeFromFontIndex(int fontIndex);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* getFontNameFromFontIndex(int fontIndex);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static extern bool ShowOldVeeFontDialog(int fontIndex, int defaultFontIndex, int* selectedFontIndex, bool option, bool readOnly, bool* changed);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* baseName(sbyte* path);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static extern bool isInstallPath(sbyte* path, sbyte option);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static extern bool ShowOldVeePictureDialog(sbyte* pictureName, sbyte pictureMode, short value, sbyte* caption, bool option, sbyte** newPictureName, sbyte* newPictureMode, bool readOnly);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static extern bool ShowOldVeeNumberFormatDialog(void* format, bool firstOption, bool secondOption, sbyte* prefix, sbyte* suffix, int precision, bool readOnly);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static extern bool ShowOldVeeNumberFormatRecordDialog(void* format, sbyte* caption, bool readOnly);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static extern bool ShowVeeXyScalesDialog(void* scales, sbyte* caption, bool readOnly);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void getPropertyValue2Int32s(_property* property, void* receiver, int* first, int* second);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void getPropertyValue2Real64s(_property* property, void* receiver, double* first, double* second);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern uint getPropertyValueSizeLocation(_property* property, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void getPropertyValueXyScales(_property* property, void* receiver, void** scales, sbyte** text);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void getPropertyValueNumberFormatRecord(_property* property, void* receiver, void** format, sbyte** text);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void getPropertyValueNumberFormat(_property* property, void* receiver, void** format, bool* firstOption, bool* secondOption, sbyte** prefix, sbyte** suffix, int* precision);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void getPropertyValuePicture(_property* property, void* receiver, sbyte** pictureName, sbyte* pictureMode, short* value, sbyte** text, bool* option);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int getDefaultPropertyValueFontIndex(_property* property, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int getPropertyValueFontIndex(_property* property, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int getPropertyValueColorIndex(_property* property, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* quoteStr(sbyte* text);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* getPropertyValueAnsiString(_property* property, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static extern bool getPropertyValueBoolean(_property* property, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern double getPropertyValueDouble(_property* property, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int getPropertyValueInt32(_property* property, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void repaintViewAndSetModified(void* view, _property* property);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void setCarrierDefaultExtent(void* carrier);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void setPropertyValueAnsiString(_property* property, sbyte* value, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* unQuoteStr(sbyte* text);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void setPropertyValueBoolean(_property* property, bool value, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void setPropertyValueDouble(_property* property, double value, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void setPropertyValueColorIndex(_property* property, int value, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int getDefaultPropertyValueColorIndex(_property* property, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void setPropertyValueInt32(_property* property, int value, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void setPropertyValueNoValue(_property* property, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void setPropertyValuePicture(_property* property, sbyte* pictureName, sbyte pictureMode, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void setPropertyValueFontIndex(_property* property, int value, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void setPropertyValue2Int32s(_property* property, int first, int second, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void setPropertyValue2Real64s(_property* property, double first, double second, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void setPropertyValueSizeLocation(_property* property, uint value, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte** getPropertyEnumValues(_property* property, void* receiver, int** values, int* count);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void getPropertyValueIdArray(_property* property, void* receiver, void*** ids, int* count);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern _property** propertiesForVeeObject(void* veeObject, int* count, int* categories);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void* getPropertyValueId(_property* property, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static extern bool getPropertyIsReadOnly(_property* property, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static extern bool getPropertyIsBrowsable(_property* property, void* receiver);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void* propertyReceiverForProperty(void* carrier, _property* property);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern _property** propertiesForVeeCarrier(void* carrier, int* count, int* categories);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void notifyFocusSetTo(void* view);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void WndHandleCreated(void* view, void* windowHandle);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void reportCaution(sbyte* message);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void addCautionInfo(sbyte* info);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern uint GetCurrentThreadId();
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void SysFreeString(ushort* bstr);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* strAnsiFromBSTR(ushort* bstr);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int LoadTypeLib(ushort* fileName, ITypeLib** typeLib);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int LoadRegTypeLib(tagGUID* libraryId, ushort majorVersion, ushort minorVersion, uint localeId, ITypeLib** typeLib);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int CLSIDFromString(ushort* text, tagGUID* classId);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern ushort* strUnicodeFromAnsi(sbyte* text);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte fileExists(sbyte* fileName);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern ushort GetUserDefaultLangID();
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* sc_stristr(sbyte* text, sbyte* search);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int RegQueryValueExA(HKEY__* key, sbyte* valueName, uint* reserved, uint* type, byte* data, uint* dataSize);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* strcopy(sbyte* text);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int RegQueryValueA(HKEY__* key, sbyte* subKey, sbyte* value, int* valueSize);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern double atof(sbyte* text);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int atoi(sbyte* text);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int RegCloseKey(HKEY__* key);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int isdigit(int character);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int RegOpenKeyExA(HKEY__* key, sbyte* subKey, uint options, uint access, HKEY__** result);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int RegEnumKeyA(HKEY__* key, uint index, sbyte* name, uint nameSize);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern short strimatch(sbyte* first, sbyte* second);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* strtok(sbyte* text, sbyte* delimiters);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void removeTypeSymbolFromAssemblySymbolTable(void* symbolTable, sbyte* typeName);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void addTypeSymbolToAssemblySymbolTable(void* symbolTable, sbyte* typeName, void* typeHandle);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* strrchr(sbyte* text, int character);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int _stricmp(sbyte* first, sbyte* second);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int stricmp(sbyte* first, sbyte* second);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void* sc_calloc(int count, int size);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void disableCautionCancel();
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void* sc_malloc(int size);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void reportError(short errorNumber);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void addErrorInfo(sbyte* info);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void addNamespaceSymbolToAssemblySymbolTable(void* symbolTable, sbyte* namespaceName);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void* createAssemblySymbolTable();
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void* freeId(void* id);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void* sc_memcpy(void* destination, void* source, int count);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* sc_strncpy(sbyte* destination, sbyte* source, int count);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* strchr(sbyte* text, int character);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* strconcat4(sbyte* first, sbyte* second, sbyte* third, sbyte* fourth);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int tolower(int character);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* prependStr(sbyte* text, sbyte* prefix);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void addInputToUF(void* userFunction, sbyte* name);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void addOutputToUF(void* userFunction, sbyte* name);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* strconcat(sbyte* first, sbyte* second);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* appendStr(sbyte* text, sbyte* suffix);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int VirtualFree(void* address, uint size, uint freeType);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int GetWindowTextA(HWND__* window, sbyte* text, int maxCount);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void* VirtualAlloc(void* address, uint size, uint allocationType, uint protection);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int GetWindowTextLengthA(HWND__* window);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int SendMessageA(HWND__* window, uint message, uint wParam, int lParam);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int MulDiv(int number, int numerator, int denominator);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int SetMapMode(HDC__* dc, int mode);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int GetMapMode(HDC__* dc);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int LPtoDP(HDC__* dc, tagPOINT* points, int count);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int GetDeviceCaps(HDC__* dc, int index);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern HWND__* SetFocus(HWND__* window);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern short GetKeyState(int virtualKey);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int PostMessageA(HWND__* window, uint message, uint wParam, int lParam);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int isVeeModalBehavior();
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void DoFullAcceptDotNet(void* model);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void StrDotNet(void* model, sbyte* text, int length);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void ClearModel(void* model);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern uint strlen(sbyte* text);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* strconcat5(sbyte* first, sbyte* second, sbyte* third, sbyte* fourth, sbyte* fifth);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* strconcat6(sbyte* first, sbyte* second, sbyte* third, sbyte* fourth, sbyte* fifth, sbyte* sixth);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* getReferencedAssemblyDisplayName(sbyte* assemblyName);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* strstr(sbyte* text, sbyte* search);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern tagASSEMBLYINFO* getReferencedAssemblyInfos();
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void unnamedNativeRoutine();
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void delete(void* memory);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* getNPortVariableName(void* port);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte* getCurrentFileName();
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int escapecode();
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern uint sehFilter(uint exceptionCode, _EXCEPTION_POINTERS* exceptionPointers, int option, int context);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void VariantInit(tagVARIANT* variant);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void* vdcFree(void* container);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void variantFromVDC(void* container, tagVARIANT* variant, int option, int flags);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte callDotNetEventHandlerUF(void* userFunction, sbyte* eventName, void* arguments, int count, int flags);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void vdcDotNetObjFromVDCComObj(void* container, sbyte* typeName);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void* vdcFromVariant(tagVARIANT* variant, int flags);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void* @new(uint size);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern int MessageBoxA(HWND__* owner, sbyte* text, sbyte* caption, uint type);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte isUserFunctionExecuting(void* userFunction);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void* getDotNetEventHandlerUF(void* context, sbyte* eventName);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte veeIsActiveXEnabled();
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern sbyte veeIsRunning();
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void reportErrorWithStr(short errorNumber, sbyte* text);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern void sc_strncpytobuf(sbyte* buffer, sbyte* source, int count);
+	[DllImport("hostapi")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
 	public static extern tagASSEMBLYINFO* getAssemblyInfoFromDeclaredObjectType(void** typeHandle);
 
@@ -415,6 +562,15 @@ internal unsafe partial class Module
 	}
 
 	/// <summary>
+	/// Creates, when it is not there yet, the application base folder of the wrapper's domain: a
+	/// folder named after the wrapper in the system's temporary folder. Returns its full path.
+	/// </summary>
+	public static String ic(Vee2NetWrapper* wrapper)
+	{
+		return(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), new String(*(sbyte**)wrapper))).FullName);
+	}
+
+	/// <summary>
 	/// Builds one symbol table for the assembly, fills it with every namespace in the list, and
 	/// stores it at offset 16. A null record does nothing, and an empty list still stores an empty
 	/// table.
@@ -435,7 +591,7 @@ internal unsafe partial class Module
 				addNamespaceSymbolToAssemblySymbolTable(symbolTable, ptr);
 				sc_free(ptr);
 			}
-			*(void**)((byte*)pAssemblyInfo + 16) = symbolTable;
+			*(void**)((byte*)pAssemblyInfo + 4 * sizeof(void*)) = symbolTable;
 		}
 	}
 
@@ -460,16 +616,16 @@ internal unsafe partial class Module
 				{
 					if (typeIndex == 0)
 					{
-						pTypeInfo = *(tagASSEMTYPEINFO**)((byte*)assemblyHead + 4);
+						pTypeInfo = *(tagASSEMTYPEINFO**)((byte*)assemblyHead + sizeof(void*));
 					}
 					else if (typeIndex == 1)
 					{
-						pTypeInfo = *(tagASSEMTYPEINFO**)((byte*)assemblyHead + 8);
+						pTypeInfo = *(tagASSEMTYPEINFO**)((byte*)assemblyHead + 2 * sizeof(void*));
 
 					}
 					else
 					{
-						pTypeInfo = *(tagASSEMTYPEINFO**)((byte*)assemblyHead + 12);
+						pTypeInfo = *(tagASSEMTYPEINFO**)((byte*)assemblyHead + 3 * sizeof(void*));
 					}
 					if (pTypeInfo != null) {
 						do
@@ -478,18 +634,18 @@ internal unsafe partial class Module
 							// 46 is the character code of '.', so only names without a namespace
 							// qualifier pass. For example, "Widget" passes and "Lib.Widget" does
 							// not.
-							if (strrchr(*(sbyte**)((byte*)pTypeInfo + 4), 46) == null)
+							if (strrchr(*(sbyte**)((byte*)pTypeInfo + sizeof(void*)), 46) == null)
 							{
 								if (bSelect != 0)
 								{
 									// The type name at offset 4 and the handle at offset 8 are
 									// passed as they stand, so the table may refer to storage that
 									// the type record owns.
-									addTypeSymbolToAssemblySymbolTable(*(void**)((byte*)assemblyHead + 16), *(sbyte**)((byte*)pTypeInfo + 4), *(void**)((byte*)pTypeInfo + 8));
+									addTypeSymbolToAssemblySymbolTable(*(void**)((byte*)assemblyHead + 4 * sizeof(void*)), *(sbyte**)((byte*)pTypeInfo + sizeof(void*)), *(void**)((byte*)pTypeInfo + 2 * sizeof(void*)));
 								}
 								else
 								{
-									removeTypeSymbolFromAssemblySymbolTable(*(void**)((byte*)assemblyHead + 16), *(sbyte**)((byte*)pTypeInfo + 4));
+									removeTypeSymbolFromAssemblySymbolTable(*(void**)((byte*)assemblyHead + 4 * sizeof(void*)), *(sbyte**)((byte*)pTypeInfo + sizeof(void*)));
 								}
 							}
 							// The first field of each type record links it to the next record in
@@ -518,7 +674,7 @@ internal unsafe partial class Module
 		{
 			do {
 
-				if (*(uint*)((byte*)pAssemblyInfo + 20) > 0)
+				if (*(uint*)((byte*)pAssemblyInfo + 5 * sizeof(void*)) > 0)
 				{
 					return 1;
 				}
@@ -541,10 +697,10 @@ internal unsafe partial class Module
 		{
 			do 
 			{
-				srceLocationPtr = *(sbyte**)((byte*)pSrc + 48);
+				srceLocationPtr = *(sbyte**)((byte*)pSrc + 12 * sizeof(void*));
 				if (srceLocationPtr != null) 
 				{
-					findLocationPtr = *(sbyte**)((byte*)pFind + 48);
+					findLocationPtr = *(sbyte**)((byte*)pFind + 12 * sizeof(void*));
 					if (findLocationPtr != null && stricmp(srceLocationPtr, findLocationPtr) == 0)
 					{
 						return 1;
@@ -568,18 +724,18 @@ internal unsafe partial class Module
 		{
 			return null;
 		}
-		tagASSEMBLYINFO* ptr = (tagASSEMBLYINFO*)sc_calloc(1, 80);
-		*(sbyte**)((byte*)ptr + 40) = strcopy(*(sbyte**)((byte*)pAssemblyInfo + 40));
-		*(sbyte**)((byte*)ptr + 44) = strcopy(*(sbyte**)((byte*)pAssemblyInfo + 44));
-		*(sbyte**)((byte*)ptr + 48) = strcopy(*(sbyte**)((byte*)pAssemblyInfo + 48));
-		*(sbyte**)((byte*)ptr + 52) = strcopy(*(sbyte**)((byte*)pAssemblyInfo + 52));
-		*(sbyte**)((byte*)ptr + 56) = strcopy(*(sbyte**)((byte*)pAssemblyInfo + 56));
-		*(sbyte**)((byte*)ptr + 60) = strcopy(*(sbyte**)((byte*)pAssemblyInfo + 60));
-		*(sbyte**)((byte*)ptr + 64) = strcopy(*(sbyte**)((byte*)pAssemblyInfo + 64));
-		*((byte*)ptr + 69) = *((byte*)pAssemblyInfo + 69);
-		*(ushort*)((byte*)ptr + 70) = *(ushort*)((byte*)pAssemblyInfo + 70);
-		*(ushort*)((byte*)ptr + 72) = *(ushort*)((byte*)pAssemblyInfo + 72);
-		*(int*)((byte*)ptr + 76) = *(int*)((byte*)pAssemblyInfo + 76);
+		tagASSEMBLYINFO* ptr = (tagASSEMBLYINFO*)sc_calloc(1, 17 * sizeof(void*) + 12);
+		*(sbyte**)((byte*)ptr + 10 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)pAssemblyInfo + 10 * sizeof(void*)));
+		*(sbyte**)((byte*)ptr + 11 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)pAssemblyInfo + 11 * sizeof(void*)));
+		*(sbyte**)((byte*)ptr + 12 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)pAssemblyInfo + 12 * sizeof(void*)));
+		*(sbyte**)((byte*)ptr + 13 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)pAssemblyInfo + 13 * sizeof(void*)));
+		*(sbyte**)((byte*)ptr + 14 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)pAssemblyInfo + 14 * sizeof(void*)));
+		*(sbyte**)((byte*)ptr + 15 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)pAssemblyInfo + 15 * sizeof(void*)));
+		*(sbyte**)((byte*)ptr + 16 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)pAssemblyInfo + 16 * sizeof(void*)));
+		*((byte*)ptr + 17 * sizeof(void*) + 1) = *((byte*)pAssemblyInfo + 17 * sizeof(void*) + 1);
+		*(ushort*)((byte*)ptr + 17 * sizeof(void*) + 2) = *(ushort*)((byte*)pAssemblyInfo + 17 * sizeof(void*) + 2);
+		*(ushort*)((byte*)ptr + 17 * sizeof(void*) + 4) = *(ushort*)((byte*)pAssemblyInfo + 17 * sizeof(void*) + 4);
+		*(int*)((byte*)ptr + 17 * sizeof(void*) + 8) = *(int*)((byte*)pAssemblyInfo + 17 * sizeof(void*) + 8);
 		return(ptr);
 
 	}
@@ -596,14 +752,14 @@ internal unsafe partial class Module
 		{
 			return null;
 		}
-		tagASSEMBLYINFO* assemblyInfo = (tagASSEMBLYINFO*)sc_calloc(1, 80);
-		*(sbyte**)((byte*)assemblyInfo + 40) = strcopy(*(sbyte**)((byte*)pTLibInfo + 24));
-		*(sbyte**)((byte*)assemblyInfo + 44) = strcopy(*(sbyte**)((byte*)pTLibInfo + 28));
-		*(sbyte**)((byte*)assemblyInfo + 52) = strcopy(*(sbyte**)((byte*)pTLibInfo + 32));
-		*(sbyte**)((byte*)assemblyInfo + 56) = strcopy(*(sbyte**)((byte*)pTLibInfo + 36));
-		*(ushort*)((byte*)assemblyInfo + 70) = *(ushort*)((byte*)pTLibInfo + 40);
-		*(ushort*)((byte*)assemblyInfo + 72) = *(ushort*)((byte*)pTLibInfo + 42);
-		*(int*)((byte*)assemblyInfo + 76) = *(int*)((byte*)pTLibInfo + 44);
+		tagASSEMBLYINFO* assemblyInfo = (tagASSEMBLYINFO*)sc_calloc(1, 17 * sizeof(void*) + 12);
+		*(sbyte**)((byte*)assemblyInfo + 10 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)pTLibInfo + 6 * sizeof(void*)));
+		*(sbyte**)((byte*)assemblyInfo + 11 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)pTLibInfo + 7 * sizeof(void*)));
+		*(sbyte**)((byte*)assemblyInfo + 13 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)pTLibInfo + 8 * sizeof(void*)));
+		*(sbyte**)((byte*)assemblyInfo + 14 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)pTLibInfo + 9 * sizeof(void*)));
+		*(ushort*)((byte*)assemblyInfo + 17 * sizeof(void*) + 2) = *(ushort*)((byte*)pTLibInfo + 10 * sizeof(void*));
+		*(ushort*)((byte*)assemblyInfo + 17 * sizeof(void*) + 4) = *(ushort*)((byte*)pTLibInfo + 10 * sizeof(void*) + 2);
+		*(int*)((byte*)assemblyInfo + 17 * sizeof(void*) + 8) = *(int*)((byte*)pTLibInfo + 10 * sizeof(void*) + 4);
 		return assemblyInfo;
 	}
 
@@ -636,39 +792,39 @@ internal unsafe partial class Module
 						// A record with no name at offset 44 takes one from the text of its
 						// location before the first comma. For example, "Foo, Version=1.0" gives
 						// "Foo", copied with length 3. 44 is the character code of ','.
-						if (*(sbyte**)((byte*)pDestAssyInfo + 44) == null)
+						if (*(sbyte**)((byte*)pDestAssyInfo + 11 * sizeof(void*)) == null)
 						{
-							destLocPtr = *(sbyte**)((byte*)pDestAssyInfo + 48);
+							destLocPtr = *(sbyte**)((byte*)pDestAssyInfo + 12 * sizeof(void*));
 							if (destLocPtr != null)
 							{
 								destCommaPtr = strchr(destLocPtr, 44);
 								if (destCommaPtr != null)
 								{
-									destLocPtr = *(sbyte**)((byte*)pDestAssyInfo + 48);
-									*(sbyte**)((byte*)pDestAssyInfo + 44) = sc_strncpy(*(sbyte**)((byte*)pDestAssyInfo + 44), destLocPtr, (Int32)(destCommaPtr - destLocPtr));
+									destLocPtr = *(sbyte**)((byte*)pDestAssyInfo + 12 * sizeof(void*));
+									*(sbyte**)((byte*)pDestAssyInfo + 11 * sizeof(void*)) = sc_strncpy(*(sbyte**)((byte*)pDestAssyInfo + 11 * sizeof(void*)), destLocPtr, (Int32)(destCommaPtr - destLocPtr));
 								}
 							}
 						}
 						// The source record gets the same name derivation, so both sides are
 						// compared in the same form.
-						if (*(sbyte**)((byte*)pSrce + 44) == null)
+						if (*(sbyte**)((byte*)pSrce + 11 * sizeof(void*)) == null)
 						{
-							srceLocPtr = *(sbyte**)((byte*)pSrce + 48);
+							srceLocPtr = *(sbyte**)((byte*)pSrce + 12 * sizeof(void*));
 							if (srceLocPtr != null)
 							{
 								srceCommaPtr = strchr(srceLocPtr, 44);
 								if (srceCommaPtr != null)
 								{
-									srceLocPtr = *(sbyte**)((byte*)pSrce + 48);
-									*(sbyte**)((byte*)pSrce + 44) = sc_strncpy(*(sbyte**)((byte*)pSrce + 44), srceLocPtr, (Int32)(srceCommaPtr - srceLocPtr));
+									srceLocPtr = *(sbyte**)((byte*)pSrce + 12 * sizeof(void*));
+									*(sbyte**)((byte*)pSrce + 11 * sizeof(void*)) = sc_strncpy(*(sbyte**)((byte*)pSrce + 11 * sizeof(void*)), srceLocPtr, (Int32)(srceCommaPtr - srceLocPtr));
 								}
 							}
 						}
 
-						destNamePtr = *(sbyte**)((byte*)pDestAssyInfo + 44);
+						destNamePtr = *(sbyte**)((byte*)pDestAssyInfo + 11 * sizeof(void*));
 						if (destNamePtr != null)
 						{
-							srceNamePtr = *(sbyte**)((byte*)pSrce + 44);
+							srceNamePtr = *(sbyte**)((byte*)pSrce + 11 * sizeof(void*));
 							if (srceNamePtr != null && strimatch(destNamePtr, srceNamePtr) != 0)
 							{
 								match = 1;
@@ -710,12 +866,12 @@ internal unsafe partial class Module
 	{
 		if (dest != null && src != null)
 		{
-			*(int*)((byte*)dest + 76) = *(int*)((byte*)src + 76);
-			*(sbyte**)((byte*)dest + 52) = strcopy(*(sbyte**)((byte*)src + 52));
-			*(sbyte**)((byte*)dest + 56) = strcopy(*(sbyte**)((byte*)src + 56));
-			*(sbyte**)((byte*)dest + 40) = strcopy(*(sbyte**)((byte*)src + 40));
-			*(ushort*)((byte*)dest + 70) = *(ushort*)((byte*)src + 70);
-			*(ushort*)((byte*)dest + 72) = *(ushort*)((byte*)src + 72);
+			*(int*)((byte*)dest + 17 * sizeof(void*) + 8) = *(int*)((byte*)src + 17 * sizeof(void*) + 8);
+			*(sbyte**)((byte*)dest + 13 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)src + 13 * sizeof(void*)));
+			*(sbyte**)((byte*)dest + 14 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)src + 14 * sizeof(void*)));
+			*(sbyte**)((byte*)dest + 10 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)src + 10 * sizeof(void*)));
+			*(ushort*)((byte*)dest + 17 * sizeof(void*) + 2) = *(ushort*)((byte*)src + 17 * sizeof(void*) + 2);
+			*(ushort*)((byte*)dest + 17 * sizeof(void*) + 4) = *(ushort*)((byte*)src + 17 * sizeof(void*) + 4);
 		}
 	}
 
@@ -725,11 +881,11 @@ internal unsafe partial class Module
 	/// </summary>
 	public static void addAssemblyInfoToTlbInfo(tagASSEMBLYINFO* dest, tagASSEMBLYINFO* src)
 	{
-		*(sbyte**)((byte*)dest + 48) = strcopy(*(sbyte**)((byte*)src + 48));
-		*(sbyte**)((byte*)dest + 44) = strcopy(*(sbyte**)((byte*)src + 44));
-		*(sbyte**)((byte*)dest + 60) = strcopy(*(sbyte**)((byte*)src + 60));
-		*(sbyte**)((byte*)dest + 64) = strcopy(*(sbyte**)((byte*)src + 64));
-		*((byte*)dest + 69) = *((byte*)src + 69);
+		*(sbyte**)((byte*)dest + 12 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)src + 12 * sizeof(void*)));
+		*(sbyte**)((byte*)dest + 11 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)src + 11 * sizeof(void*)));
+		*(sbyte**)((byte*)dest + 15 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)src + 15 * sizeof(void*)));
+		*(sbyte**)((byte*)dest + 16 * sizeof(void*)) = strcopy(*(sbyte**)((byte*)src + 16 * sizeof(void*)));
+		*((byte*)dest + 17 * sizeof(void*) + 1) = *((byte*)src + 17 * sizeof(void*) + 1);
 	}
 
 	/// <summary>
@@ -743,22 +899,22 @@ internal unsafe partial class Module
 		{
 			void* pClassPtr;
 			void* pHandles;
-			void* typePtr = *(void**)((byte*)pTypeInfo + 4);
+			void* typePtr = *(void**)((byte*)pTypeInfo + sizeof(void*));
 			if (typePtr != null)
 			{
-				*(void**)((byte*)pTypeInfo + 4) = sc_free(typePtr);
+				*(void**)((byte*)pTypeInfo + sizeof(void*)) = sc_free(typePtr);
 			}
-			pHandles = *(void**)((byte*)pTypeInfo + 8);
+			pHandles = *(void**)((byte*)pTypeInfo + 2 * sizeof(void*));
 			if (pHandles != null)
 			{
-				*(void**)((byte*)pTypeInfo + 8) = freeGCHandle(pHandles);
+				*(void**)((byte*)pTypeInfo + 2 * sizeof(void*)) = freeGCHandle(pHandles);
 
 			}
-			pClassPtr = *(void**)((byte*)pTypeInfo + 16);
+			pClassPtr = *(void**)((byte*)pTypeInfo + 4 * sizeof(void*));
 			if (pClassPtr != null)
 			{
 				freeAssemblyClassInfo(pClassPtr);
-				*(void**)((byte*)pTypeInfo + 16) = null;
+				*(void**)((byte*)pTypeInfo + 4 * sizeof(void*)) = null;
 			}
 			sc_free(pTypeInfo);
 
@@ -797,6 +953,77 @@ internal unsafe partial class Module
 	{
 		freeAssemblyInfoGuts(pAssemblyInfo);
 		sc_free(pAssemblyInfo);
+	}
+
+	/// <summary>
+	/// Frees what the record owns but not the record: the types of its three lists at slots 1 to 3
+	/// and its seven strings at slots 10 to 16, clearing each field. The symbol table at slot 4
+	/// belongs to the host and stays.
+	/// </summary>
+	public static void freeAssemblyInfoGuts(tagASSEMBLYINFO* pAssemblyInfo)
+	{
+		if (pAssemblyInfo != null)
+		{
+			Int32 index;
+			for (index = 1; index <= 3; index++)
+			{
+				tagASSEMTYPEINFO** pTypeList = (tagASSEMTYPEINFO**)((byte*)pAssemblyInfo + index * sizeof(void*));
+				while (*pTypeList != null)
+				{
+					tagASSEMTYPEINFO* pTypeInfo = *pTypeList;
+					*pTypeList = *(tagASSEMTYPEINFO**)pTypeInfo;
+					freeAssemblyTypeInfo(pTypeInfo);
+				}
+			}
+			for (index = 10; index <= 16; index++)
+			{
+				sbyte** pString = (sbyte**)((byte*)pAssemblyInfo + index * sizeof(void*));
+				*pString = (sbyte*)sc_free(*pString);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Frees the GCHandle and returns null, so the caller can clear its field in the same statement.
+	/// </summary>
+	public static void* freeGCHandle(void* handle)
+	{
+		GCHandle gch = (GCHandle)new IntPtr(handle);
+		gch.Free();
+		return null;
+	}
+
+	/// <summary>
+	/// Frees the class info's event names, their array and the record. The record holds the name
+	/// count in its first slot and the array in its second.
+	/// </summary>
+	public static void freeAssemblyClassInfo(void* pClassInfo)
+	{
+		sbyte** eventNames = *(sbyte***)((byte*)pClassInfo + sizeof(void*));
+		if (eventNames != null)
+		{
+			Int32 index;
+			for (index = 0; index < *(int*)pClassInfo; index++)
+			{
+				sc_free(eventNames[index]);
+			}
+			sc_free(eventNames);
+		}
+		sc_free(pClassInfo);
+	}
+
+	/// <summary>
+	/// Frees the browse record's name, the GCHandle of its member and the record itself.
+	/// </summary>
+	public static void freeAssemblyBrowseInfo(tagASSEMBROWSEINFO* pBrowseInfo)
+	{
+		void* pHandle = *(void**)((byte*)pBrowseInfo + 2 * sizeof(void*));
+		sc_free(*(void**)((byte*)pBrowseInfo + sizeof(void*)));
+		if (pHandle != null)
+		{
+			freeGCHandle(pHandle);
+		}
+		sc_free(pBrowseInfo);
 	}
 
 	/// <summary>
@@ -1480,8 +1707,8 @@ internal unsafe partial class Module
 	public static Vee2NetWrapper* InitializeWrapper(Vee2NetWrapper* wrapper)
 	{
 		*(void**)wrapper = null;
-		*(void**)((byte*)wrapper + 4) = null;
-		*(void**)((byte*)wrapper + 8) = null;
+		*(void**)((byte*)wrapper + sizeof(void*)) = null;
+		*(void**)((byte*)wrapper + 2 * sizeof(void*)) = null;
 		return(wrapper);
 	}
 
@@ -1491,7 +1718,7 @@ internal unsafe partial class Module
 	/// </summary>
 	public static void DestroyWrapper(Vee2NetWrapper* wrapper)
 	{
-		if (*(void**)((byte*)wrapper + 8) != null || *(void**)((byte*)wrapper + 4) != null || *(void**)wrapper != null)
+		if (*(void**)((byte*)wrapper + 2 * sizeof(void*)) != null || *(void**)((byte*)wrapper + sizeof(void*)) != null || *(void**)wrapper != null)
 		{
 			ReleaseWrapper(wrapper);
 		}
@@ -1504,15 +1731,15 @@ internal unsafe partial class Module
 
 		// The object handle is freed first, so nothing in this wrapper refers to an object in the
 		// domain when the domain is unloaded.
-		void* objectHandle = *(void**)((byte*)wrapper + 4);
+		void* objectHandle = *(void**)((byte*)wrapper + sizeof(void*));
 		if (objectHandle != null)
 		{
 			GCHandle gch = (GCHandle)new IntPtr(objectHandle);
 			gch.Free();
 
-			*(void**)((byte*)wrapper + 4) = null;
+			*(void**)((byte*)wrapper + sizeof(void*)) = null;
 		}
-		domainHandle = *(void**)((byte*)wrapper + 8);
+		domainHandle = *(void**)((byte*)wrapper + 2 * sizeof(void*));
 		if (domainHandle != null)
 		{
 			GCHandle gch1 = (GCHandle)new IntPtr(domainHandle);
@@ -1520,10 +1747,10 @@ internal unsafe partial class Module
 			// cannot be read afterwards.
 			AppDomain target = (AppDomain)gch1.Target ;
 
-			GCHandle gch = (GCHandle)new IntPtr(*(void**)((byte*)wrapper + 8));
+			GCHandle gch = (GCHandle)new IntPtr(*(void**)((byte*)wrapper + 2 * sizeof(void*)));
 			gch.Free();
 			AppDomain.Unload(target);
-			*(void**)((byte*)wrapper + 8) = null;
+			*(void**)((byte*)wrapper + 2 * sizeof(void*)) = null;
 		}
 		ManagedWrapper.mterminate();
 		nameString = *(void**)wrapper;
@@ -1545,11 +1772,11 @@ internal unsafe partial class Module
 	/// </summary>
 	public static DotNetEvent* InitializeEvent(DotNetEvent* eventSink, void* context, tagASSEMTYPEINFO* typeInfo, IUnknown* unknown, Int32 count, sbyte** names)
 	{
-		*(void**)((byte*)eventSink + 4) = context;
-		*(tagASSEMTYPEINFO**)((byte*)eventSink + 12) = typeInfo;
-		*(IUnknown**)((byte*)eventSink + 16) = unknown;
-		*(int*)((byte*)eventSink + 20) = count;
-		*(sbyte***)((byte*)eventSink + 24) = names;
+		*(void**)((byte*)eventSink + sizeof(void*)) = context;
+		*(tagASSEMTYPEINFO**)((byte*)eventSink + 3 * sizeof(void*)) = typeInfo;
+		*(IUnknown**)((byte*)eventSink + 4 * sizeof(void*)) = unknown;
+		*(int*)((byte*)eventSink + 5 * sizeof(void*)) = count;
+		*(sbyte***)((byte*)eventSink + 6 * sizeof(void*)) = names;
 		return(eventSink);
 	}
 
@@ -1577,6 +1804,52 @@ internal unsafe partial class Module
 			}
 		}
 		return result;
+	}
+
+	/// <summary>
+	/// Connects the sink's user functions to the events of the object behind pComObj, through a
+	/// Vee2NetEvent made by the Vee2Net of the object's domain; its GCHandle goes into the sink's
+	/// first slot. Returns the result of AddToEvent, or 0 if anything throws.
+	/// </summary>
+	public static Int32 im(DotNetEvent* eventSink, void** pComObj)
+	{
+		try
+		{
+			Object sourceObject = Marshal.GetObjectForIUnknown(new IntPtr(*pComObj));
+			Type sourceType = sourceObject.GetType();
+			tagASSEMTYPEINFO* typeInfo = *(tagASSEMTYPEINFO**)((byte*)eventSink + 3 * sizeof(void*));
+			if (typeInfo != null && *(void**)((byte*)typeInfo + 2 * sizeof(void*)) != null)
+			{
+				GCHandle typeHandle = (GCHandle)new IntPtr(*(void**)((byte*)typeInfo + 2 * sizeof(void*)));
+				sourceType = (Type)typeHandle.Target;
+			}
+			String[] userFuncNames = new String[*(int*)((byte*)eventSink + 5 * sizeof(void*))];
+			sbyte** names = *(sbyte***)((byte*)eventSink + 6 * sizeof(void*));
+			for (Int32 index = 0; index < userFuncNames.Length; index++)
+			{
+				userFuncNames[index] = new String(names[index]);
+			}
+			Vee2Net vee2Net = (Vee2Net)Marshal.GetObjectForIUnknown(new IntPtr(*(void**)((byte*)eventSink + 4 * sizeof(void*))));
+			Vee2NetEvent vee2NetEvent = vee2Net.CreateVee2NetEvent();
+			Int32 result = vee2NetEvent.AddToEvent(sourceType, sourceObject, new IntPtr(*(void**)((byte*)eventSink + sizeof(void*))), userFuncNames);
+			*(void**)eventSink = ((IntPtr)GCHandle.Alloc(vee2NetEvent)).ToPointer();
+			return result;
+		}
+		catch (Exception)
+		{
+			return 0;
+		}
+	}
+
+	/// <summary>
+	/// Cleans the sink up before it is deleted: frees the GCHandle of its Vee2NetEvent, if any.
+	/// </summary>
+	public static void il(DotNetEvent* eventSink)
+	{
+		if (*(void**)eventSink != null)
+		{
+			*(void**)eventSink = freeGCHandle(*(void**)eventSink);
+		}
 	}
 
 	public static void dotNetEventDelete(DotNetEvent* pEventSink)
