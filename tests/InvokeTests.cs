@@ -12,8 +12,13 @@ public class InvokeTests
 
 	object Invoke(object target, short flags, string member, params object[] args)
 	{
+		return Invoke(IntPtr.Zero, target, flags, member, args);
+	}
+
+	object Invoke(IntPtr declaredType, object target, short flags, string member, params object[] args)
+	{
 		IntPtr[] variants = Array.ConvertAll(args, Host.Variant);
-		m_vee2Net.InvokeMember(IntPtr.Zero, null, Marshal.GetIUnknownForObject(target), IntPtr.Zero, ref flags, member, variants, args.Length, 0, ref m_result, ref m_typeName);
+		m_vee2Net.InvokeMember(declaredType, null, Marshal.GetIUnknownForObject(target), IntPtr.Zero, ref flags, member, variants, args.Length, 0, ref m_result, ref m_typeName);
 		return Marshal.GetObjectForNativeVariant(m_result);
 	}
 
@@ -22,6 +27,12 @@ public class InvokeTests
 	{
 		Assert.Equal("a-b", Invoke("a+b", 1, "Replace", "+", "-"));
 		Assert.Null(m_typeName);
+	}
+
+	[Fact]
+	public void MemberMissingOnTheDeclaredTypeIsCalledOnTheObjectsType()
+	{
+		Assert.Equal("ABC", Invoke(GCHandle.ToIntPtr(GCHandle.Alloc(typeof(IComparable))), "abc", 1, "ToUpper"));
 	}
 
 	[Fact]
