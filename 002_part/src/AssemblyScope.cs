@@ -639,15 +639,15 @@ public class AssemblyReflector : MarshalByRefObject, ITypeLibImporterNotifySink
 
 		if (assembly == null)
 		{
-			string fileName = typeLibName + ".dll";
-			System.Reflection.Emit.AssemblyBuilder assemblyBuilder = m_typeLibConverter.ConvertTypeLibToAssembly(typeLib, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName), TypeLibImporterFlags.None, this, null, null, null, null);
+			string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, typeLibName + ".dll");
+			System.Reflection.Emit.AssemblyBuilder assemblyBuilder = m_typeLibConverter.ConvertTypeLibToAssembly(typeLib, fileName, TypeLibImporterFlags.None, this, null, null, null, null);
 
-			assemblyBuilder.Save(fileName);
+			assemblyBuilder.Save(Path.GetFileName(fileName));
 			if (m_generatedAssemblyFiles == null)
 			{
 				m_generatedAssemblyFiles = new ArrayList();
 			}
-			m_generatedAssemblyFiles.Add(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName));
+			m_generatedAssemblyFiles.Add(fileName);
 			m_loadedAssembliesByName[typeLibName] = assemblyBuilder;
 			assembly = assemblyBuilder;
 		}
@@ -760,12 +760,13 @@ internal class DelegateBridgeAssemblyGenerator
 			for (int i=0; i<m_delegateTypes.Count; i++)
 			{
 				MethodInfo invoke = ((Type)m_delegateTypes[i]).GetMethod("Invoke");
-				string[] parameters = new string[invoke.GetParameters().Length];
+				ParameterInfo[] parameterInfos = invoke.GetParameters();
+				string[] parameters = new string[parameterInfos.Length];
 				string[] arguments = new string[parameters.Length];
 
 				for (int j=0; j<parameters.Length; j++)
 				{
-					ParameterInfo parameter = invoke.GetParameters()[j];
+					ParameterInfo parameter = parameterInfos[j];
 					Type parameterType = parameter.ParameterType.IsByRef ? parameter.ParameterType.GetElementType() : parameter.ParameterType;
 
 					arguments[j] = "p" + j;
