@@ -840,10 +840,21 @@ public class Vee2NetEvent : MarshalByRefObject
 	
 	/// <summary>
 	/// The counterpart of RemoveFromEvent: adds to each event that a user function names a
-	/// delegate of a generated bridge, which hands the event to the host's port idNPort.
+	/// delegate of a generated bridge, which hands the event to the host's port idNPort. The source
+	/// object and its declared type are resolved here, in this object's domain.
 	/// </summary>
-	public int AddToEvent(Type sourceType, Object sourceObject, IntPtr idNPort, string[] userFuncNames)
+	public int AddToEvent(IntPtr pDeclaredTypeIntPtr, IntPtr pUnkIntPtr, IntPtr idNPort, string[] userFuncNames)
 	{
+		Object sourceObject = Marshal.GetObjectForIUnknown(pUnkIntPtr);
+		Type sourceType = sourceObject.GetType();
+
+		if (pDeclaredTypeIntPtr != (System.IntPtr) 0)
+		{
+			GCHandle gcH = (GCHandle)pDeclaredTypeIntPtr;
+
+			sourceType = (Type)gcH.Target;
+		}
+
 		m_sourceType = sourceType;
 		m_sourceObject = sourceObject;
 		m_idNPortIntPtr = idNPort;

@@ -1815,13 +1815,11 @@ internal unsafe partial class Module
 	{
 		try
 		{
-			Object sourceObject = Marshal.GetObjectForIUnknown(new IntPtr(*pComObj));
-			Type sourceType = sourceObject.GetType();
 			tagASSEMTYPEINFO* typeInfo = *(tagASSEMTYPEINFO**)((byte*)eventSink + 3 * sizeof(void*));
-			if (typeInfo != null && *(void**)((byte*)typeInfo + 2 * sizeof(void*)) != null)
+			IntPtr typeHandle = IntPtr.Zero;
+			if (typeInfo != null)
 			{
-				GCHandle typeHandle = (GCHandle)new IntPtr(*(void**)((byte*)typeInfo + 2 * sizeof(void*)));
-				sourceType = (Type)typeHandle.Target;
+				typeHandle = new IntPtr(*(void**)((byte*)typeInfo + 2 * sizeof(void*)));
 			}
 			String[] userFuncNames = new String[*(int*)((byte*)eventSink + 5 * sizeof(void*))];
 			sbyte** names = *(sbyte***)((byte*)eventSink + 6 * sizeof(void*));
@@ -1831,7 +1829,7 @@ internal unsafe partial class Module
 			}
 			Vee2Net vee2Net = (Vee2Net)Marshal.GetObjectForIUnknown(new IntPtr(*(void**)((byte*)eventSink + 4 * sizeof(void*))));
 			Vee2NetEvent vee2NetEvent = vee2Net.CreateVee2NetEvent();
-			Int32 result = vee2NetEvent.AddToEvent(sourceType, sourceObject, new IntPtr(*(void**)((byte*)eventSink + sizeof(void*))), userFuncNames);
+			Int32 result = vee2NetEvent.AddToEvent(typeHandle, new IntPtr(*pComObj), new IntPtr(*(void**)((byte*)eventSink + sizeof(void*))), userFuncNames);
 			*(void**)eventSink = ((IntPtr)GCHandle.Alloc(vee2NetEvent)).ToPointer();
 			return result;
 		}
