@@ -34,9 +34,9 @@ public unsafe class UtilsTests
 		setup.ApplicationBase = Path.GetTempPath();
 		AppDomain domain = AppDomain.CreateDomain("resolver", null, setup);
 
-		domain.CreateInstanceFromAndUnwrap(Path.Combine(Path.GetDirectoryName(runtimePath), "vee2net.dll"), typeof(VeeResolver).FullName, false, 0, null, new object[] { runtimePath, "hostrun" }, null, null);
+		domain.CreateInstanceFromAndUnwrap(Path.Combine(Path.GetDirectoryName(runtimePath), "vee2net.dll"), typeof(VeeResolver).FullName, false, 0, null, new object[] { runtimePath, "HostRun" }, null, null);
 		// Mono finds an assembly that the process has loaded by its own name in any domain, so the
-		// names asked for are others that begin with the resolver's names.
+		// names asked for are others that begin with the resolver's names, in another case.
 		Assert.IsType<Managed2Vee>(domain.CreateInstanceAndUnwrap("hostrun.XmlSerializers", "Managed2Vee"));
 		Assert.IsType<Vee2NetUtils>(domain.CreateInstanceAndUnwrap("vee2net.XmlSerializers", "Vee2NetUtils"));
 		AppDomain.Unload(domain);

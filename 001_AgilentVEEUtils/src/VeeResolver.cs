@@ -19,7 +19,7 @@ namespace Agilent.VEE.Utils
         public VeeResolver(string veeRunAssemblyPath, string veeRunNameWithoutExtension)
         {
             m_veeRunAssemblyPath = veeRunAssemblyPath;
-            m_veeRunNameWithoutExtension = veeRunNameWithoutExtension;
+            m_veeRunNameWithoutExtension = veeRunNameWithoutExtension.ToLower();
            
             // The bridge library is expected beside the runtime library.
             m_vee2NetAssemblyPath = Path.Combine(Path.GetDirectoryName(m_veeRunAssemblyPath), "vee2net.dll");
@@ -41,9 +41,8 @@ namespace Agilent.VEE.Utils
 
             string s = args.Name.ToLower();
 
-            // The requested name is lowercased but the stored prefix is not, so it only matches
-            // when given in lowercase. Unmatched names return null to let other handlers or the
-            // default failure apply.
+            // The requested name and the stored prefixes are both lowercased, so any case matches.
+            // Unmatched names return null to let other handlers or the default failure apply.
             if (s.IndexOf(m_veeRunNameWithoutExtension) == 0)
                 assembly = Assembly.LoadFrom(m_veeRunAssemblyPath);
             else if (s.IndexOf(m_vee2NetWithoutExtension) == 0)
