@@ -36,6 +36,12 @@ public class InvokeTests
 	}
 
 	[Fact]
+	public void ParameterlessMethodIsCalledWhenReadAsAProperty()
+	{
+		Assert.Equal("ABC", Invoke("abc", 2, "ToUpper"));
+	}
+
+	[Fact]
 	public void PropertyIsSetThenRead()
 	{
 		StringBuilder builder = new StringBuilder("abcdef");

@@ -1252,20 +1252,20 @@ public partial class Vee2Net : MarshalByRefObject
 			MethodInfo method = (MethodInfo) mis[i];
 			ParameterInfo[] pis = method.GetParameters();
 
-			// With numInArgs zero, the inner loop never runs, typeNotFound stays false, and even a
-			// parameterless method is skipped, ending in MissingMemberException.
 			if (pis == null || pis.Length != numInArgs)
 			{
 				continue;
 			}
 			
+			// A parameterless method matches a call with no arguments, where the loop below never runs.
+			typeNotFound = (numInArgs == 0);
+
 			for (int j=0; j<numInArgs; j++)
 			{
 				Type paraType = pis[j].ParameterType;
 
 				// typeNotFound is set only when the last parameter matches, so it is true exactly
-				// when every parameter matched. It is not reset per candidate, but a match always
-				// breaks out of the outer loop, so that never matters.
+				// when every parameter matched.
 				if (paraType.Equals(types[j]))
 				{
 					if (j == numInArgs-1)
