@@ -146,6 +146,9 @@ public unsafe class RecordTests
 		Assert.True(*Slot(dest, 0) == beta);
 		Assert.Equal("Beta", Text(beta, 11));
 		Assert.True(*Slot(beta, 0) == null);
+
+		Module.mergeAssemblyInfo(null, dest);
+		Assert.True(*Slot(dest, 0) == beta);
 	}
 
 	[Fact]

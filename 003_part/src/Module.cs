@@ -766,11 +766,12 @@ internal unsafe partial class Module
 	/// <summary>
 	/// Moves every record of the pSrce list into pDest unless pDest already holds one with the same
 	/// name, compared without regard to case. Matched source records are freed. Unmatched ones are
-	/// appended after the last record visited, so the pSrce list no longer exists afterwards.
+	/// appended after the last record visited, so the pSrce list no longer exists afterwards. A null
+	/// pDest leaves the pSrce list as it is.
 	/// </summary>
 	public static void mergeAssemblyInfo(tagASSEMBLYINFO* pDest, tagASSEMBLYINFO* pSrce)
 	{
-		if (pSrce != null)
+		if (pDest != null && pSrce != null)
 		{
 			tagASSEMBLYINFO* pAssyInfo = null;
 			tagASSEMBLYINFO* pDestAssyInfo;
@@ -1419,11 +1420,14 @@ internal unsafe partial class Module
 			}
 			return;
 		}
-		InsertDotNetTextBoxWithString(aTextBox, text);
-		if (streamReader != null)
+		finally
 		{
-			streamReader.Close();
+			if (streamReader != null)
+			{
+				streamReader.Close();
+			}
 		}
+		InsertDotNetTextBoxWithString(aTextBox, text);
 	}
 	
 	public static void InsertDotNetTextBox(void* aTextBox, sbyte* pszText)
@@ -1695,6 +1699,8 @@ internal unsafe partial class Module
 			backgroundColor = color1;
 			richTextBox.ForeColor = backgroundColor;
 			rtf = richTextBox.Rtf;
+			richTextBox.Dispose();
+			createdFont.Dispose();
 			*pRTF = MarshalAndCopyStringToAnsi(rtf);
 		}
 	}
