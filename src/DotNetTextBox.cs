@@ -9,12 +9,12 @@ using System.Windows.Forms;
 /// </summary>
 internal unsafe class DotNetTextBox : RichTextBox
 {
-	public DotNetTextBox(void* viewId, void* parentHandle, Int32 a, Int32 b, Int32 c, Int32 d, bool showHScrollBar, bool textOnly, bool isModal)
+	public DotNetTextBox(void* viewId, void* parentHandle, Int32 left, Int32 top, Int32 width, Int32 height, bool showHScrollBar, bool textOnly, bool isModal)
 	{
 		m_viewId = viewId;
 		m_parentHandle = parentHandle;
 		m_textOnly = textOnly;
-		SetBounds(a, b, c, d);
+		SetBounds(left, top, width, height);
 		ScrollBars = showHScrollBar ? RichTextBoxScrollBars.Both : RichTextBoxScrollBars.Vertical;
 	}
 

@@ -489,12 +489,12 @@ internal unsafe partial class Module
 	/// pVeeRealWindowHandle. Reading Handle makes the control create its window, so the handle is
 	/// valid as soon as this returns.
 	/// </summary>
-	public static void* CreatePropertyGrid(void** pVeeRealWindowHandle, void* parentWindowHandle, void* propGridHolderView, Int32 left, Int32 right, Int32 width, Int32 height)
+	public static void* CreatePropertyGrid(void** pVeeRealWindowHandle, void* parentWindowHandle, void* propGridHolderView, Int32 left, Int32 top, Int32 width, Int32 height)
 	{
 		DotNetPropertyGrid propertyGrid = new DotNetPropertyGrid(parentWindowHandle, propGridHolderView);
-		propertyGrid.SetBounds(left, right, width, height);
-		IntPtr vHModel = propertyGrid.Handle;
-		*pVeeRealWindowHandle = vHModel.ToPointer();
+		propertyGrid.SetBounds(left, top, width, height);
+		IntPtr windowHandle = propertyGrid.Handle;
+		*pVeeRealWindowHandle = windowHandle.ToPointer();
 		// The grid is referenced only from native code, so this handle is what keeps it from being
 		// collected.
 		GCHandle gch = GCHandle.Alloc(propertyGrid);
@@ -506,7 +506,7 @@ internal unsafe partial class Module
 	/// A null handle is ignored. Exceptions from resizing are swallowed so they never cross back
 	/// into native code.
 	/// </summary>
-	public static void SetDotNetPropGridBounds(void* aPropGrid, Int32 a, Int32 b, Int32 c, Int32 d)
+	public static void SetDotNetPropGridBounds(void* aPropGrid, Int32 left, Int32 top, Int32 width, Int32 height)
 	{
 		if (aPropGrid != null)
 		{
@@ -520,7 +520,7 @@ internal unsafe partial class Module
 			target = gch.Target ;
 			try
 			{
-				((DotNetPropertyGrid)target).SetBounds(a, b, c, d);
+				((DotNetPropertyGrid)target).SetBounds(left, top, width, height);
 			}
 			catch(System.Exception)
 			{
@@ -549,14 +549,14 @@ internal unsafe partial class Module
 	}
 
 	/// <summary>
-	/// A nonzero flag defers to ic. Otherwise the wrapper's first pointer slot is read as a
-	/// null-terminated ANSI name.
+	/// A nonzero flag defers to CreateAppBaseDir. Otherwise the wrapper's first pointer slot is read
+	/// as a null-terminated ANSI name.
 	/// </summary>
 	public static String GetWrapperName(Vee2NetWrapper* wrapper, SByte createAppBaseDir)
 	{
 		if (createAppBaseDir != 0)
 		{
-			return ic(wrapper);
+			return CreateAppBaseDir(wrapper);
 		}
 		return(new String(*(sbyte**)wrapper));
 	}
@@ -565,7 +565,7 @@ internal unsafe partial class Module
 	/// Creates, when it is not there yet, the application base folder of the wrapper's domain: a
 	/// folder named after the wrapper in the system's temporary folder. Returns its full path.
 	/// </summary>
-	public static String ic(Vee2NetWrapper* wrapper)
+	public static String CreateAppBaseDir(Vee2NetWrapper* wrapper)
 	{
 		return(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), new String(*(sbyte**)wrapper))).FullName);
 	}
@@ -1084,15 +1084,15 @@ internal unsafe partial class Module
 	/// through pHandle. The handle must later be released with ReleaseDotNetTextBox, or the control
 	/// stays alive.
 	/// </summary>
-	public static void* GetDotNetTextBox(void** pHandle, void* parentHandle, void* viewId, Int32 a, Int32 b, Int32 c, Int32 d, bool showHScrollBar, bool textOnly, bool isModal)
+	public static void* GetDotNetTextBox(void** pHandle, void* parentHandle, void* viewId, Int32 left, Int32 top, Int32 width, Int32 height, bool showHScrollBar, bool textOnly, bool isModal)
 	{
-		DotNetTextBox dotNetTextBox = new DotNetTextBox(viewId, parentHandle, a, b, c, d, showHScrollBar, textOnly, isModal);
+		DotNetTextBox dotNetTextBox = new DotNetTextBox(viewId, parentHandle, left, top, width, height, showHScrollBar, textOnly, isModal);
 		IntPtr ptr = dotNetTextBox.Handle;
 		*pHandle = ptr.ToPointer();
 		
-		GCHandle pp = GCHandle.Alloc(dotNetTextBox);
+		GCHandle gch = GCHandle.Alloc(dotNetTextBox);
 		
-		IntPtr inst = (IntPtr)pp;
+		IntPtr inst = (IntPtr)gch;
 		return(inst.ToPointer());
 	}
 
@@ -1133,7 +1133,7 @@ internal unsafe partial class Module
 		return(handle.ToPointer());
 	}
 
-	public static void SetDotNetTextBoxBounds(void* aTextBox, Int32 a, Int32 b, Int32 c, Int32 d)
+	public static void SetDotNetTextBoxBounds(void* aTextBox, Int32 left, Int32 top, Int32 width, Int32 height)
 	{
 		if (aTextBox != null)
 		{
@@ -1145,7 +1145,7 @@ internal unsafe partial class Module
 			target = gch.Target ;
 			try
 			{
-				((DotNetTextBox)target).SetBounds(a, b, c, d);
+				((DotNetTextBox)target).SetBounds(left, top, width, height);
 			}
 			catch(System.Exception e)
 			{
@@ -1817,7 +1817,7 @@ internal unsafe partial class Module
 	/// Vee2NetEvent made by the Vee2Net of the object's domain; its GCHandle goes into the sink's
 	/// first slot. Returns the result of AddToEvent, or 0 if anything throws.
 	/// </summary>
-	public static Int32 im(DotNetEvent* eventSink, void** pComObj)
+	public static Int32 ConnectEvent(DotNetEvent* eventSink, void** pComObj)
 	{
 		try
 		{
@@ -1848,7 +1848,7 @@ internal unsafe partial class Module
 	/// <summary>
 	/// Cleans the sink up before it is deleted: frees the GCHandle of its Vee2NetEvent, if any.
 	/// </summary>
-	public static void il(DotNetEvent* eventSink)
+	public static void ReleaseEvent(DotNetEvent* eventSink)
 	{
 		if (*(void**)eventSink != null)
 		{
@@ -1860,7 +1860,7 @@ internal unsafe partial class Module
 	{
 		if (pEventSink != null)
 		{
-			il(pEventSink);
+			ReleaseEvent(pEventSink);
 			delete(pEventSink);
 		}
 	}
@@ -1871,7 +1871,7 @@ internal unsafe partial class Module
 	/// </summary>
 	public static void* DestroyEvent(DotNetEvent* eventSink, UInt32 flags)
 	{
-		il(eventSink);
+		ReleaseEvent(eventSink);
 		if ((flags & 1) != 0)
 		{
 			delete(eventSink);
@@ -1881,7 +1881,7 @@ internal unsafe partial class Module
 
 	public static int dotNetEventConnect(void** pComObj, DotNetEvent* pEventSink)
 	{
-		return im(pEventSink, pComObj);
+		return ConnectEvent(pEventSink, pComObj);
 	}
 
 	public static int dotNetEventDisconnect(DotNetEvent* pEventSink)

@@ -1150,7 +1150,7 @@ public partial class Vee2Net : MarshalByRefObject
 
 	private void BindCustom(MemberInfo[] mis, Object pObj, int numInArgs, Type[] types, Object[] @params, ref Object ppRetObj, ref Type ppReturnType)
 	{            
-		bool typeNotFound = false;
+		bool typeFound = false;
 		
 		// Takes the first method whose parameter count equals numInArgs and whose every parameter
 		// type matches exactly or by-ref to the given type. The first such match is invoked; later
@@ -1171,19 +1171,19 @@ public partial class Vee2Net : MarshalByRefObject
 			}
 			
 			// A parameterless method matches a call with no arguments, where the loop below never runs.
-			typeNotFound = (numInArgs == 0);
+			typeFound = (numInArgs == 0);
 
 			for (int j=0; j<numInArgs; j++)
 			{
 				Type paraType = pis[j].ParameterType;
 
-				// typeNotFound is set only when the last parameter matches, so it is true exactly
+				// typeFound is set only when the last parameter matches, so it is true exactly
 				// when every parameter matched.
 				if (paraType.Equals(types[j]))
 				{
 					if (j == numInArgs-1)
 					{
-						typeNotFound = true;
+						typeFound = true;
 					}
 					
 					continue;
@@ -1195,7 +1195,7 @@ public partial class Vee2Net : MarshalByRefObject
 				{
 					if (j == numInArgs-1)
 					{
-						typeNotFound = true;
+						typeFound = true;
 					}
 					continue;
 				}
@@ -1204,7 +1204,7 @@ public partial class Vee2Net : MarshalByRefObject
 				break;
 			}
 
-			if (!typeNotFound)
+			if (!typeFound)
 			{
 				continue;
 			}
@@ -1216,7 +1216,7 @@ public partial class Vee2Net : MarshalByRefObject
 			break;
 		}
 
-		if (!typeNotFound)
+		if (!typeFound)
 		{
 			// Reached only when no candidate matched; nothing was invoked and ppRetObj and
 			// ppReturnType are left unchanged.
@@ -1240,11 +1240,11 @@ public partial class Vee2Net : MarshalByRefObject
 
 	private Object VeeTimeToDotNetTime(Object from)
 	{
-		Int64 fileTime = (Int64) Convert.ChangeType(from, typeof(Int64));
+		Int64 seconds = (Int64) Convert.ChangeType(from, typeof(Int64));
 		// Treats the incoming value as whole seconds, takes off two days (2*86400 s) and scales by
 		// 10^7 to ticks. Example: 172800 gives ticks 0, i.e. 1 Jan 0001; 172801 gives one second
 		// later. Fractional seconds are lost because Convert.ChangeType rounds to Int64 first.
-		return new DateTime((fileTime-2*86400)*10000000);
+		return new DateTime((seconds-2*86400)*10000000);
 	}
 
     private AssemblyReflector m_reflector;
