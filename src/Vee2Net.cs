@@ -1244,7 +1244,7 @@ public partial class Vee2Net : MarshalByRefObject
 		// Treats the incoming value as whole seconds, takes off two days (2*86400 s) and scales by
 		// 10^7 to ticks. Example: 172800 gives ticks 0, i.e. 1 Jan 0001; 172801 gives one second
 		// later. Fractional seconds are lost because Convert.ChangeType rounds to Int64 first.
-		return new DateTime((seconds-2*86400)*10000000);
+		return new DateTime((seconds-2*m_secondsPerDay)*10000000);
 	}
 
     private AssemblyReflector m_reflector;
