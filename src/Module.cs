@@ -1168,8 +1168,6 @@ internal unsafe partial class Module
 			{
 				DotNetTextBox dotNetTextBox;
 
-				IntPtr ptr2;
-				IntPtr ptr1;
 				IntPtr ptr = new IntPtr();
 				ptr = new IntPtr(aTextBox);
 				
@@ -1177,21 +1175,17 @@ internal unsafe partial class Module
 				dotNetTextBox = (DotNetTextBox)gch.Target ;
 				if (dotNetTextBox.TextOnly)
 				{
-					ptr2 = new IntPtr(text);
-					dotNetTextBox.Text = Marshal.PtrToStringAnsi(ptr2);
+					dotNetTextBox.Text = Marshal.PtrToStringAnsi(new IntPtr(text));
 				}
 				else
 				{
 					try
 					{
-
-						ptr1 = new IntPtr(text);
-						dotNetTextBox.Rtf = Marshal.PtrToStringAnsi(ptr1);
+						dotNetTextBox.Rtf = Marshal.PtrToStringAnsi(new IntPtr(text));
 					}
 					catch (ArgumentException)
 					{
-						ptr = new IntPtr(text);
-						dotNetTextBox.Text = Marshal.PtrToStringAnsi(ptr);
+						dotNetTextBox.Text = Marshal.PtrToStringAnsi(new IntPtr(text));
 						dotNetTextBox.IsOldStyle = true;
 					}
 
@@ -1255,14 +1249,7 @@ internal unsafe partial class Module
 		{
 			FontDialog fontDialog;
 			DotNetTextBox dotNetTextBox;
-			System.Drawing.Color color ;
-			System.Drawing.Color color1;
-			System.Drawing.Color color2;
-			System.Drawing.Color color3;
-			System.Drawing.Color color4;
-			System.Drawing.Color color5;
 
-			IntPtr ptr;
 			IntPtr ptr1;
 
 			IntPtr ptr2 = new IntPtr();
@@ -1273,26 +1260,17 @@ internal unsafe partial class Module
 			Object target = gch.Target ;
 			try
 			{
-				ptr = new IntPtr(aTextBox);
-				
-				GCHandle gch1 = (GCHandle)ptr;
-				dotNetTextBox = (DotNetTextBox)gch1.Target ;
+				dotNetTextBox = (DotNetTextBox)target;
 				ptr1 = dotNetTextBox.Handle;
 				SendMessageA((HWND__*)ptr1.ToPointer(), 1087u, 0u, 0);
 				fontDialog = new FontDialog();
 				fontDialog.ShowColor = true;
 				fontDialog.Font = dotNetTextBox.SelectionFont;
-				color1 = dotNetTextBox.SelectionColor;
-				color5 = color1;
-				color4 = color5;
-				fontDialog.Color = color4;
+				fontDialog.Color = dotNetTextBox.SelectionColor;
 				if (fontDialog.ShowDialog() != DialogResult.Cancel)
 				{
 					dotNetTextBox.SelectionFont = fontDialog.Font;
-					color3 = fontDialog.Color;
-					color2 = color3;
-					color = color2;
-					dotNetTextBox.SelectionColor = color;
+					dotNetTextBox.SelectionColor = fontDialog.Color;
 				}
 			}
 			catch(System.Exception)
@@ -1342,8 +1320,6 @@ internal unsafe partial class Module
 			DotNetTextBox dotNetTextBox;
 
 
-			IntPtr ptr;
-
 			IntPtr ptr1 = new IntPtr();
 			ptr1 = new IntPtr(aTextBox);
 
@@ -1352,10 +1328,7 @@ internal unsafe partial class Module
 			dotNetTextBox = null;
 			try
 			{
-				ptr = new IntPtr(aTextBox);
-				
-				GCHandle gch = (GCHandle)ptr;
-				dotNetTextBox = (DotNetTextBox)gch.Target ;
+				dotNetTextBox = (DotNetTextBox)target1;
 				if (dotNetTextBox.TextOnly)
 				{
 					dotNetTextBox.SelectedText = text;
@@ -1408,12 +1381,8 @@ internal unsafe partial class Module
 		}
 		catch (System.Exception e)
 		{
-			IntPtr ptr;
-			IntPtr ptr1;
-			IntPtr ptr2 = Marshal.StringToHGlobalAnsi(e.Message);
-			ptr1 = ptr2;
-			ptr = new IntPtr(0);
-			if (ptr1 != ptr)
+			IntPtr ptr1 = Marshal.StringToHGlobalAnsi(e.Message);
+			if (ptr1 != IntPtr.Zero)
 			{
 				reportCaution((sbyte*)ptr1.ToPointer());
 				Marshal.FreeHGlobal(ptr1);
@@ -1446,15 +1415,6 @@ internal unsafe partial class Module
 		{
 			DotNetTextBox dotNetTextBox;
 
-			System.Drawing.Color backColor;
-			System.Drawing.Color color1;
-			System.Drawing.Color color2;
-			System.Drawing.Color color3;
-			System.Drawing.Color color;
-			System.Drawing.Color color4;
-			System.Drawing.Color color5;
-			System.Drawing.Color color6;
-
 			IntPtr ptr = new IntPtr();
 			ptr = new IntPtr(aTextBox);
 			
@@ -1472,16 +1432,8 @@ internal unsafe partial class Module
 				{
 					dotNetTextBox.BorderStyle = BorderStyle.Fixed3D;
 				}
-				color6 = System.Drawing.Color.FromArgb(r, g, b);
-				color5 = color6;
-				color4 = color5;
-				backColor = color4;
-				dotNetTextBox.BackColor = backColor;
-				color3 = System.Drawing.Color.FromArgb(rText, gText, bText);
-				color2 = color3;
-				color1 = color2;
-				color = color1;
-				dotNetTextBox.ForeColor = color;
+				dotNetTextBox.BackColor = System.Drawing.Color.FromArgb(r, g, b);
+				dotNetTextBox.ForeColor = System.Drawing.Color.FromArgb(rText, gText, bText);
 			}
 			catch(System.Exception)
 			{
@@ -1493,13 +1445,6 @@ internal unsafe partial class Module
 	{
 		if (aTextBox != null)
 		{
-			System.Drawing.Color backColor;
-
-			System.Drawing.Color color;
-			System.Drawing.Color color1;
-			System.Drawing.Color color2;
-			System.Drawing.Color color3;
-
 			IntPtr ptr = new IntPtr();
 			ptr = new IntPtr(aTextBox);
 			
@@ -1508,12 +1453,7 @@ internal unsafe partial class Module
 			try
 			{
 				DotNetTextBox dotNetTextBox = (DotNetTextBox)target;
-				color3 = System.Drawing.Color.FromArgb(r, g, b);
-				color2 = color3;
-				color1 = color2;
-				color = color1;
-				backColor = color;
-				dotNetTextBox.BackColor = backColor;
+				dotNetTextBox.BackColor = System.Drawing.Color.FromArgb(r, g, b);
 			}
 			catch(System.Exception)
 			{
@@ -1678,15 +1618,11 @@ internal unsafe partial class Module
 			RichTextBox richTextBox = new RichTextBox();
 			String rtf;
 			Font createdFont;
-			System.Drawing.Color backgroundColor ;
-			System.Drawing.Color color1;
-			System.Drawing.Color color2;
 
 			IntPtr ptr = new IntPtr();
 			ptr = new IntPtr(hFont);
 			createdFont = System.Drawing.Font.FromHfont(ptr);
-			color2 = System.Drawing.Color.FromArgb(r, g, b);
-			color1 = color2;
+			System.Drawing.Color foreColor = System.Drawing.Color.FromArgb(r, g, b);
 			try
 			{
 				richTextBox.Rtf = new String(text);
@@ -1696,8 +1632,7 @@ internal unsafe partial class Module
 				richTextBox.Text = new String(text);
 			}
 			richTextBox.Font = createdFont;
-			backgroundColor = color1;
-			richTextBox.ForeColor = backgroundColor;
+			richTextBox.ForeColor = foreColor;
 			rtf = richTextBox.Rtf;
 			richTextBox.Dispose();
 			createdFont.Dispose();
@@ -1753,8 +1688,7 @@ internal unsafe partial class Module
 			// cannot be read afterwards.
 			AppDomain target = (AppDomain)gch1.Target ;
 
-			GCHandle gch = (GCHandle)new IntPtr(*(void**)((byte*)wrapper + 2 * sizeof(void*)));
-			gch.Free();
+			gch1.Free();
 			AppDomain.Unload(target);
 			*(void**)((byte*)wrapper + 2 * sizeof(void*)) = null;
 		}

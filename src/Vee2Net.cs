@@ -938,7 +938,7 @@ public partial class Vee2Net : MarshalByRefObject
 	}
 
 
-	unsafe public IntPtr CreateInstance(string assemblyName, string className, IntPtr [] args, int numInArgs)
+	public IntPtr CreateInstance(string assemblyName, string className, IntPtr [] args, int numInArgs)
 	{
 		// Only the first numInArgs entries are converted; args must hold at least that many native
 		// VARIANT pointers.
@@ -946,9 +946,7 @@ public partial class Vee2Net : MarshalByRefObject
 
 		for (int i=0; i<numInArgs; i++)
 		{
-			IntPtr ptr = new IntPtr(args[i].ToPointer());
-
-			objectArray[i] = Marshal.GetObjectForNativeVariant(ptr);
+			objectArray[i] = Marshal.GetObjectForNativeVariant(args[i]);
 		}
 
 		// The returned IUnknown carries a reference the native caller must release.
@@ -1037,10 +1035,9 @@ public partial class Vee2Net : MarshalByRefObject
 		}
 	}
 		
-	unsafe public int IsConvertToClrTypeSupported(IntPtr clrTypeIUnkIntPtr)
+	public int IsConvertToClrTypeSupported(IntPtr clrTypeIUnkIntPtr)
 	{
-		IntPtr ptrType = new IntPtr(clrTypeIUnkIntPtr.ToPointer());
-		Type type = (Type) Marshal.GetObjectForIUnknown(ptrType);
+		Type type = (Type) Marshal.GetObjectForIUnknown(clrTypeIUnkIntPtr);
 
 		// Supported targets are non-array primitives plus String, Decimal, DateTime and Object;
 		// returns 1 for supported, 0 otherwise.
@@ -1055,13 +1052,11 @@ public partial class Vee2Net : MarshalByRefObject
 		}
 	}
 
-	unsafe public IntPtr ConvertToClrType(IntPtr clrTypeIUnkIntPtr, IntPtr vFromIntPtr)
+	public IntPtr ConvertToClrType(IntPtr clrTypeIUnkIntPtr, IntPtr vFromIntPtr)
 	{
-		IntPtr ptrVariant = new IntPtr(vFromIntPtr.ToPointer());
-		object fromObject = Marshal.GetObjectForNativeVariant(ptrVariant);
+		object fromObject = Marshal.GetObjectForNativeVariant(vFromIntPtr);
 
-		IntPtr ptrType = new IntPtr(clrTypeIUnkIntPtr.ToPointer());
-		Type type = (Type) Marshal.GetObjectForIUnknown(ptrType);
+		Type type = (Type) Marshal.GetObjectForIUnknown(clrTypeIUnkIntPtr);
 
 		object toObject;
 
@@ -1073,7 +1068,6 @@ public partial class Vee2Net : MarshalByRefObject
 			int rank = fromArray.Rank;
 
 			int[] lengths = new int[rank];
-			lengths.Initialize();
 
 			// Product of all dimension lengths; zero if any dimension is empty, in which case no
 			// element is copied and an empty array of the target type is returned.
@@ -1092,7 +1086,6 @@ public partial class Vee2Net : MarshalByRefObject
 			toObject = Array.CreateInstance(type, lengths);
 
 			int[] indices = new int[rank];
-			indices.Initialize();
 
 			int flatIndex = 0;
 			
