@@ -190,7 +190,7 @@ public class ManagedTypeInfo : MarshalByRefObject
 	{
 		set
 		{
-			if (m_type != (System.IntPtr) 0)
+			if (m_type != System.IntPtr.Zero)
 			{
 				GCHandle gcH = (GCHandle)m_type;
 
@@ -438,7 +438,7 @@ public class ManagedBrowseInfo : MarshalByRefObject
 	{
 		set
 		{
-			if (m_memberInfo != (System.IntPtr) 0)
+			if (m_memberInfo != System.IntPtr.Zero)
 			{
 				GCHandle gcH = (GCHandle)m_memberInfo;
 
@@ -761,7 +761,7 @@ public class Vee2NetEvent : MarshalByRefObject
 		Object sourceObject = Marshal.GetObjectForIUnknown(pUnkIntPtr);
 		Type sourceType = sourceObject.GetType();
 
-		if (pDeclaredTypeIntPtr != (System.IntPtr) 0)
+		if (pDeclaredTypeIntPtr != System.IntPtr.Zero)
 		{
 			GCHandle gcH = (GCHandle)pDeclaredTypeIntPtr;
 
@@ -870,7 +870,7 @@ public class Vee2NetEvent : MarshalByRefObject
 		{
 			// Each delegate binds to a bridge method named DelegateFunc_ plus the event name, so
 			// delegateTypes and eventNames must be parallel lists.
-			string delegateFuncName = "DelegateFunc_" + (string)eventNames[i];
+			string delegateFuncName = "DelegateFunc_" + eventNames[i];
 
 			eventDelegates[i] = Delegate.CreateDelegate((Type)delegateTypes[i], delegateBridge, delegateFuncName);
 
@@ -963,7 +963,7 @@ public partial class Vee2Net : MarshalByRefObject
 		Type pDeclaredType = null;
 		Type pReflectionType = null;
 
-		if (pDeclaredTypeIntPtr != (System.IntPtr) 0)
+		if (pDeclaredTypeIntPtr != System.IntPtr.Zero)
 		{
 			GCHandle gcH = (GCHandle)pDeclaredTypeIntPtr;
 
@@ -979,11 +979,11 @@ public partial class Vee2Net : MarshalByRefObject
 		
 		// The IUnknown pointer is preferred over the IDispatch pointer when both are given; with
 		// neither, the call returns without touching the out arguments.
-		if (pUnkIntPtr != (System.IntPtr) 0)
+		if (pUnkIntPtr != System.IntPtr.Zero)
 		{          
 			pObj = Marshal.GetObjectForIUnknown(pUnkIntPtr);
 		}
-		else if (pDispIntPtr != (System.IntPtr) 0)
+		else if (pDispIntPtr != System.IntPtr.Zero)
 		{               
 			pObj = Marshal.GetObjectForIUnknown(pDispIntPtr);
 		}
